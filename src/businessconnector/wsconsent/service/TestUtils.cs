@@ -1,0 +1,56 @@
+using System;
+using be.fgov.ehealth.hubservices.core.v2;
+using be.fgov.ehealth.standards.kmehr.id.v1;
+using be.ehealth.technicalconnector.utils;
+using java.util;
+using be.fgov.ehealth.technicalconnector.tests.utils;
+namespace be.ehealth.businessconnector.wsconsent.service {
+    public class TestUtils {
+
+        private TestUtils() {
+        }
+
+        /// <summary>
+        /// Builds a patient that is not read from the eID card. It carries an INSS id and an eID
+        /// card number id, both with the value "123456789" and version "1.0".
+        /// </summary>
+        public static PatientIdType CreateDummyPatient() {
+            PatientIdType patient = new PatientIdType();
+            patient.setName("dummyPatient");
+            patient.setFamilyname("dummyFamilyName");
+            patient.setFirstname("john");
+            be.fgov.ehealth.standards.kmehr.id.v1.ObjectFactory factory = new be.fgov.ehealth.standards.kmehr.id.v1.ObjectFactory();
+            IDPATIENT niss = factory.createIDPATIENT();
+            niss.setSV("1.0");
+            niss.setS(be.fgov.ehealth.standards.kmehr.id.v1.IDPATIENTschemes.INSS);
+            niss.setValue("123456789");
+            IDPATIENT sis = factory.createIDPATIENT();
+            sis.setSV("1.0");
+            sis.setS(be.fgov.ehealth.standards.kmehr.id.v1.IDPATIENTschemes.EID_CARDNO);
+            sis.setValue("123456789");
+            patient.getIds().add(niss);
+            patient.getIds().add(sis);
+            return patient;
+        }
+        
+        /// <summary>
+        /// fileLocation is loaded as a resource stream, and actual is passed through the marshaller
+        /// before the similarity check.
+        /// </summary>
+        public static void AssertXmlSimular(String fileLocation,String actual) {
+           
+            String consentRequest = ConnectorIOUtils.convertStreamToString(ConnectorIOUtils.getResourceAsStream(fileLocation));
+                string logging = ConvertJaxbObjectToString(actual);
+            XmlAsserter.assertSimilar(consentRequest, logging);
+        }
+
+        private static String ConvertJaxbObjectToString(String consentRequest) {
+         // The marshaller is bound to java.lang.String, so the string itself is what gets
+         // marshalled.
+         MarshallerHelper helper = new MarshallerHelper((java.lang.Class)typeof(java.lang.String), (java.lang.Class)typeof(java.lang.String));
+            String logging = helper.toString(consentRequest);
+            return logging;
+        }
+     
+    }
+}
