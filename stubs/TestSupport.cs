@@ -58,13 +58,18 @@ namespace be.fgov.ehealth.technicalconnector.tests.session
 {
     public static class SessionInitializer
     {
+        private const string TEST_PROPERTIES = "be.ehealth.technicalconnector.test.properties";
+
         /// <summary>
         /// Loads the properties file into the connector's configuration and opens a session whose SAML token the STS
         /// issues for the keystore the file names (test.keystore.*), carrying the SSIN test.INSS.
         /// </summary>
         public static void init(string propertiesPath, string language) => init(propertiesPath, language, true);
 
-        internal static void init(string propertiesPath, string language, bool openSession)
+        /// <summary>Loads the technical test properties into the configuration and, when asked, opens a session from them.</summary>
+        public static void init(bool openSession) => init(TEST_PROPERTIES, utils.SupportedLanguages.NET.getAbbreviation(), openSession);
+
+        private static void init(string propertiesPath, string language, bool openSession)
         {
             java.util.Properties properties = tests.utils.net.TestPropertiesNetLoader.getProperties(propertiesPath, language);
             Configuration config = ConfigFactory.getConfigValidator().getConfig();
@@ -83,19 +88,6 @@ namespace be.fgov.ehealth.technicalconnector.tests.session
                                                                                    "urn:oasis:names:tc:SAML:1.0:cm:holder-of-key", 24);
             Session.getInstance().loadSession(new SessionItem(new SAMLToken(assertion), credential));
         }
-    }
-}
-
-namespace be.fgov.ehealth.technicalconnector.session
-{
-    public static class SessionInitializer
-    {
-        private const string TEST_PROPERTIES = "be.ehealth.technicalconnector.test.properties";
-
-        public static void init(string propertiesPath, string language) => tests.session.SessionInitializer.init(propertiesPath, language);
-
-        /// <summary>Loads the technical test properties into the configuration and, when asked, opens a session from them.</summary>
-        public static void init(bool openSession) => tests.session.SessionInitializer.init(TEST_PROPERTIES, tests.utils.SupportedLanguages.NET.getAbbreviation(), openSession);
     }
 
     public static class SessionDestroyer
