@@ -12,7 +12,7 @@ using be.fgov.ehealth.standards.kmehr.cd.v1;
 using be.fgov.ehealth.standards.kmehr.id.v1;
 using be.fgov.ehealth.standards.kmehr.schema.v1;
 using NUnit.Framework;
-using be.fgov.ehealth.technicalconnector.session;
+using be.fgov.ehealth.technicalconnector.tests.session;
 using be.fgov.ehealth.technicalconnector.tests.utils;
 using org.joda.time;
 using java.util;
@@ -149,10 +149,8 @@ namespace be.ehealth.businessconnector.wsconsent.service {
             WsConsentService wsConsentService = ServiceFactory.getWsConsentService();
             RevokePatientConsentResponse response = wsConsentService.revokePatientConsent(Session.getInstance().getSession().getSAMLToken(), request);
 
-            // This logs the request a second time, not the response. The revoke date set above is
-            // visible in both logs.
-            helper = new MarshallerHelper(request.getClass(), request.getClass());
-            logging = helper.toString(request);
+            helper = new MarshallerHelper(response.getClass(), response.getClass());
+            logging = helper.toString(response);
             Console.WriteLine("logging jaxb ojbect : " + logging);
 
             Console.WriteLine("Response: " + response);
@@ -263,8 +261,6 @@ namespace be.ehealth.businessconnector.wsconsent.service {
            session.WsConsentService wsConsentService = WsConsentSessionServiceFactory.getWsConsentService();
             RevokePatientConsentResponse response = wsConsentService.revokePatientConsent(request);
 
-            // Unlike the direct revoke helper, this logs the response rather than the request
-            // again.
             helper = new MarshallerHelper(response.getClass(), response.getClass());
             logging = helper.toString(response);
             Console.WriteLine("logging jaxb ojbect : " + logging);
