@@ -1,7 +1,7 @@
 using be.ehealth.technicalconnector.idgenerator;
 using be.ehealth.technicalconnector.service.sts.security;
 using be.ehealth.technicalconnector.service.sts.security.impl;
-using be.fgov.ehealth.technicalconnector.session;
+using be.fgov.ehealth.technicalconnector.tests.session;
 using be.fgov.ehealth.technicalconnector.tests.utils;
 using be.fgov.ehealth.technicalconnector.tests.utils.net;
 using ikvm.extensions;
