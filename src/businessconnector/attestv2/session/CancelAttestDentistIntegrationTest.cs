@@ -27,6 +27,7 @@ namespace be.ehealth.businessconnector.attestv2.session
     public class CancelAttestDentistIntegrationTest
     {
         private AttestIntegrationTestHelper helper = new AttestIntegrationTestHelper();
+        private static object[] testCase = { new TestCaseData("85031212362").Returns(true), new TestCaseData("92081745652").Returns(true) };
 
 
         /// <summary>
@@ -46,6 +47,7 @@ namespace be.ehealth.businessconnector.attestv2.session
         }
 
         [Test]
+        [TestCaseSource("testCase")]
         public bool cancelAttestation(string ssin)
         {
             // Any exception, a failed assertion included, is caught and becomes a false result
@@ -61,9 +63,8 @@ namespace be.ehealth.businessconnector.attestv2.session
                 // to.
                 SendAttestationResponse response = AttestSessionServiceFactory.getAttestService().sendAttestation(
                 attestBuilderRequest.getSendAttestationRequest());
-                // This reads the request file before the write below replaces it, so the id comes
-                // from the previous run. A missing file makes the load throw, and the test returns
-                // false.
+                // This reads the request file that the helper wrote for the send above, so the id is
+                // that of the attestation just sent; the write below then replaces it with the cancel.
                 var sendId = Load_Envoi();
                 CancelAttestBuilderRequest cancelAttestBuilderRequest = helper.buildRequest(new InputReference(), jobId, ssin,sendId);
                 File.WriteAllText(@"C:\LorreVex\Temp\eHealth_com\Request_" + jobId + ".xml",

@@ -26,6 +26,7 @@ namespace be.ehealth.businessconnector.attestv2.session
     {
 
         AttestIntegrationTestHelper helper = new AttestIntegrationTestHelper();
+        private static object[] testCase = { new TestCaseData("85031212362").Returns(true), new TestCaseData("92081745652").Returns(true) };
 
         /// <summary>
         /// Each test runs in its own session, loaded here and unloaded in teardown.

@@ -52,7 +52,7 @@ namespace be.ehealth.businessconnector.mycarenet.attestv3.session
         [Test]
         public void unhappySendAttestationWithEncryption()
         {
-            unhappySendAttestationTest(enxsID);
+            unhappySendAttestationTest(" " + enxsID.PadRight(14, '0') + "-72070500152");
         }
 
         [Test]
@@ -132,8 +132,9 @@ namespace be.ehealth.businessconnector.mycarenet.attestv3.session
             byte[] kmehrmessage = Encoding.UTF8.GetBytes(ConnectorIOUtils.getResourceAsString(".\\examples\\mycarenet\\attestv3\\requests\\ns-request-detail.xml"));
             try
             {
-                // Unlike the happy path, this skips the first character of the input. The
-                // reference is then read from offsets 1–14 and the SSIN from offset 16.
+                // Unlike the happy path, this skips the first character of the input: the
+                // reference is read from offsets 1–14 and the SSIN from offset 16, so the caller
+                // pads the 11-character id to a 14-character reference and adds an SSIN.
                 MNissPat = (inputReference.Substring(16, 11));
                 inputReference = (inputReference.Substring(1, 14));
 
