@@ -63,7 +63,6 @@ namespace be.ehealth.technicalconnector.session
         private readonly Credential credential;
         internal SessionItem(SAMLToken token, Credential credential) { this.token = token; this.credential = credential; }
         public SAMLToken getSAMLToken() => token;
-        public Credential getHolderOfKeyCredential() => credential;
         public Credential getEncryptionCredential() => credential;
     }
 }
