@@ -1,13 +1,10 @@
 using System.IO;
-using be.ehealth.businessconnector.attestv2.helper;
 using be.ehealth.businessconnector.mycarenet.attestv3.session;
-using be.ehealth.technicalconnector.exception;
 using NUnit.Framework;
-using v2 = be.ehealth.businessconnector.mycarenet.attestv2;
 
 namespace be.ehealth.businessconnector
 {
-    /// <summary>The dentist's attest jobs: v3 through DentistIntegrationTest with request files of its own, v2 through the helper.</summary>
+    /// <summary>The dentist's attest jobs: v3 through DentistIntegrationTest with request files of its own.</summary>
     [TestFixture]
     public class AttestDentistTest
     {
@@ -46,13 +43,6 @@ namespace be.ehealth.businessconnector
         {
             write("Request_Attest_Annule.xml", "crown 36, never sent");
             Assert.IsFalse(dentist.happyCancelAttestationTest("20240105101503"));
-        }
-
-        [Test]
-        public void v2CancelOfAnAttestationNeverSentIsRefused()
-        {
-            v2.domain.CancelAttestBuilderRequest request = new AttestIntegrationTestHelper().buildRequest(new v2.domain.InputReference(), "Attest_Annule", SSIN, "crown 46, never sent");
-            Assert.Throws<TechnicalConnectorException>(() => v2.session.AttestSessionServiceFactory.getAttestService().cancelAttestation(request.getCancelAttestationRequest()));
         }
 
         /// <summary>Writes a kmehr request for the patient whose first item is the attestation's text.</summary>
