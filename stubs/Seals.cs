@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Serialization;
+using be.ehealth.technicalconnector.idgenerator;
 using be.fgov.ehealth.seals.core.v1;
 using be.fgov.ehealth.seals.protocol.v1;
 
@@ -96,7 +97,7 @@ namespace be.ehealth.technicalconnector.service.seals
 
         public EncodeResponse encode(java.security.cert.X509Certificate certificate, java.security.PrivateKey privateKey, EncodeRequest request)
         {
-            EncodeResponse response = new EncodeResponse { id = newId() };
+            EncodeResponse response = new EncodeResponse { id = IdGeneratorFactory.getIdGenerator().generateId() };
             foreach (OriginalDataType data in request.originalDatas)
             {
                 ChoiceEncodedDataErrorType item = new ChoiceEncodedDataErrorType();
@@ -116,7 +117,7 @@ namespace be.ehealth.technicalconnector.service.seals
 
         public DecodeResponse decode(java.security.cert.X509Certificate certificate, java.security.PrivateKey privateKey, DecodeRequest request)
         {
-            DecodeResponse response = new DecodeResponse { id = newId() };
+            DecodeResponse response = new DecodeResponse { id = IdGeneratorFactory.getIdGenerator().generateId() };
             foreach (EncodedDataType data in request.encodedDatas)
             {
                 ChoiceDecodedDataErrorType item = new ChoiceDecodedDataErrorType();
@@ -135,8 +136,6 @@ namespace be.ehealth.technicalconnector.service.seals
             }
             return response;
         }
-
-        private static string newId() => "_" + Guid.NewGuid().ToString("N");
     }
 }
 

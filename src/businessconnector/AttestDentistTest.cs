@@ -1,4 +1,5 @@
 using System.IO;
+using be.ehealth.businessconnector.attestv2.helper;
 using be.ehealth.businessconnector.mycarenet.attestv3.session;
 using NUnit.Framework;
 
@@ -46,8 +47,7 @@ namespace be.ehealth.businessconnector
         }
 
         /// <summary>Writes a kmehr request for the patient whose first item is the attestation's text.</summary>
-        private static void write(string file, string attestation) => File.WriteAllText(DIR + file,
-            "<kmehrmessage xmlns=\"http://www.ehealth.fgov.be/standards/kmehr/schema/v1\"><folder><patient><id S=\"ID-PATIENT\" SV=\"1.0\">" + SSIN
-            + "</id></patient><transaction><item><content><text L=\"fr\">" + attestation + "</text></content></item></transaction></folder></kmehrmessage>");
+        private static void write(string file, string attestation) =>
+            File.WriteAllText(DIR + file, string.Format(AttestIntegrationTestHelper.KMEHR, SSIN, attestation));
     }
 }

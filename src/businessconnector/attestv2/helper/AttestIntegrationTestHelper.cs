@@ -13,7 +13,8 @@ namespace be.ehealth.businessconnector.attestv2.helper
     /// </summary>
     public class AttestIntegrationTestHelper
     {
-        private const string KMEHR = "<kmehrmessage xmlns=\"http://www.ehealth.fgov.be/standards/kmehr/schema/v1\"><folder><patient><id S=\"ID-PATIENT\" SV=\"1.0\">{0}</id>"
+        /// <summary>A kmehr request for the patient ({0}) whose first item's text ({1}) names the attestation.</summary>
+        internal const string KMEHR = "<kmehrmessage xmlns=\"http://www.ehealth.fgov.be/standards/kmehr/schema/v1\"><folder><patient><id S=\"ID-PATIENT\" SV=\"1.0\">{0}</id>"
                                    + "</patient><transaction><item><content><text L=\"fr\">{1}</text></content></item></transaction></folder></kmehrmessage>";
         private string reference, ssin;
 
