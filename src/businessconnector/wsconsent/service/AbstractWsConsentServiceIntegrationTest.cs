@@ -296,9 +296,7 @@ namespace be.ehealth.businessconnector.wsconsent.service {
             stripConsentType(actual);
             String expectedUTF8 = Encoding.UTF8.GetString(ConnectorXmlUtils.toByteArray(expected));
             String actualUTF8 = Encoding.UTF8.GetString(ConnectorXmlUtils.toByteArray(actual));
-            // AssertXmlSimular treats its first argument as a resource location, not as XML
-            // content.
-            TestUtils.AssertXmlSimular(expectedUTF8, actualUTF8);
+            XmlAsserter.assertSimilar(expectedUTF8, actualUTF8);
         }
 
         //patient fname/lname bug, authorhcparty inss
