@@ -15,6 +15,14 @@ namespace be.ehealth.businessconnector
         [SetUp]
         public void init() => dentist.init();
 
+        /// <summary>Removes the requests written here, so that DentistIntegrationTest reads the shipped ones again.</summary>
+        [TearDown]
+        public void removeRequests()
+        {
+            File.Delete(DIR + "Request_Attest.xml");
+            File.Delete(DIR + "Request_Attest_Annule.xml");
+        }
+
         [Test]
         public void sendWritesTheResponseForThePatient()
         {

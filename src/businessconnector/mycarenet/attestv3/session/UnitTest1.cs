@@ -40,13 +40,15 @@ namespace be.ehealth.businessconnector.mycarenet.attestv3.session
         [Test]
         public void happySendAttestationWithEncryption()
         {
-            happySendAttestationTest("20230926092315");
+            Assert.IsTrue(happySendAttestationTest("20230926092315-85031212362"), "send failed");
         }
 
         [Test]
         public void happyCancelAttestationWithoutEncryption()
         {
-            happyCancelAttestationTest(cmchID);
+            // The cancel's request names the attestation of the send's request, so it is sent first.
+            Assert.IsTrue(happySendAttestationTest("20230926092315-85031212362"), "send failed");
+            Assert.IsTrue(happyCancelAttestationTest(cmchID), "cancel failed");
         }
 
         [Test]
