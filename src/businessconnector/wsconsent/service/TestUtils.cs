@@ -4,6 +4,7 @@ using be.fgov.ehealth.standards.kmehr.id.v1;
 using be.ehealth.technicalconnector.utils;
 using java.util;
 using be.fgov.ehealth.technicalconnector.tests.utils;
+using ikvm.extensions;
 namespace be.ehealth.businessconnector.wsconsent.service {
     public class TestUtils {
 
@@ -37,17 +38,16 @@ namespace be.ehealth.businessconnector.wsconsent.service {
         /// fileLocation is loaded as a resource stream, and actual is passed through the marshaller
         /// before the similarity check.
         /// </summary>
-        public static void AssertXmlSimular(String fileLocation,String actual) {
+        public static void AssertXmlSimular(String fileLocation,Object actual) {
            
             String consentRequest = ConnectorIOUtils.convertStreamToString(ConnectorIOUtils.getResourceAsStream(fileLocation));
                 string logging = ConvertJaxbObjectToString(actual);
             XmlAsserter.assertSimilar(consentRequest, logging);
         }
 
-        private static String ConvertJaxbObjectToString(String consentRequest) {
-         // The marshaller is bound to java.lang.String, so the string itself is what gets
-         // marshalled.
-         MarshallerHelper helper = new MarshallerHelper((java.lang.Class)typeof(java.lang.String), (java.lang.Class)typeof(java.lang.String));
+        private static String ConvertJaxbObjectToString(Object consentRequest) {
+         // The marshaller is bound to the object's own class, so its XML is what gets compared.
+         MarshallerHelper helper = new MarshallerHelper(consentRequest.getClass(), consentRequest.getClass());
             String logging = helper.toString(consentRequest);
             return logging;
         }

@@ -158,5 +158,10 @@ namespace be.ehealth.businessconnector.wsconsent.service {
             List errrr = revokePatientconsentResponse.getAcknowledge().getErrors();
             Assert.IsTrue(errrr.isEmpty(), "Errors returned in the acknowledge");
         }
+
+        [Test]
+        public void testDummyPatientIsMarshalledAsItsExample() {
+            TestUtils.AssertXmlSimular(".\\examples\\wsconsent\\dummy-patient.xml", TestUtils.CreateDummyPatient());
+        }
     }
 }
