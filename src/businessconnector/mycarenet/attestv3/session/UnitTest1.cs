@@ -47,7 +47,7 @@ namespace be.ehealth.businessconnector.mycarenet.attestv3.session
         public void happyCancelAttestationWithoutEncryption()
         {
             // The cancel's request names the attestation of the send's request, so it is sent first.
-            Assert.IsTrue(happySendAttestationTest("20230926092315-85031212362"), "send failed");
+            happySendAttestationWithEncryption();
             Assert.IsTrue(happyCancelAttestationTest(cmchID), "cancel failed");
         }
 
