@@ -73,8 +73,8 @@ namespace be.ehealth.businessconnector.mycarenet.attestv3.session
                 // The input must hold a 14-character reference, one separator character, then the
                 // 11-character SSIN, so at least 26 characters. Shorter input throws in Substring,
                 // and the catch below turns that into false.
-                MNissPat = (inputReference.Substring(15, 11));
-                inputReference = (inputReference.Substring(0, 14));
+                MNissPat = inputReference.Substring(15, 11);
+                inputReference = inputReference.Substring(0, 14);
 
                 byte[] kmehrmessage = Encoding.UTF8.GetBytes(ConnectorIOUtils.getResourceAsString("C:\\GDWin\\Temp\\eHealth_com\\Request_Attest.xml"));
 
@@ -137,8 +137,8 @@ namespace be.ehealth.businessconnector.mycarenet.attestv3.session
                 // Unlike the happy path, this skips the first character of the input: the
                 // reference is read from offsets 1–14 and the SSIN from offset 16, so the caller
                 // pads the 11-character id to a 14-character reference and adds an SSIN.
-                MNissPat = (inputReference.Substring(16, 11));
-                inputReference = (inputReference.Substring(1, 14));
+                MNissPat = inputReference.Substring(16, 11);
+                inputReference = inputReference.Substring(1, 14);
 
                 sendAttestation(inputReference, MNissPat, kmehrmessage);
                 // Assert.Fail throws AssertionException, which is not a SOAPFaultException, so a
@@ -199,10 +199,8 @@ namespace be.ehealth.businessconnector.mycarenet.attestv3.session
                     .build());
 
             SendAttestationResponse responseObject = AttestSessionServiceFactory.getAttestService().sendAttestation(holder.getSendAttestationRequest());
-            // The service response is cast to SendResponseType before handling. A response of
-            // another type throws InvalidCastException.
             return ResponseObjectBuilderFactory.getResponseObjectBuilder().handleSendAttestionResponse(
-                (SendResponseType)responseObject, holder);
+                responseObject, holder);
         }
 
         private SignedResponseHolder cancelAttestation(string inputReference, byte[] kmehrmessage)
@@ -228,9 +226,9 @@ namespace be.ehealth.businessconnector.mycarenet.attestv3.session
             }))
                     .build());
 
-            CancelAttestationResponse responseObject = AttestSessionServiceFactory.getAttestService().cancelAttestation((SendRequestType)sendRequest);
+            CancelAttestationResponse responseObject = AttestSessionServiceFactory.getAttestService().cancelAttestation(sendRequest);
             return ResponseObjectBuilderFactory.getResponseObjectBuilder().handleCancelAttestationResponse(
-                (SendResponseType)responseObject, (SendRequestType)sendRequest);
+                responseObject, sendRequest);
         }
         /// <summary>
         /// Only an exact "prd" value selects production. A missing property, which comes back as
