@@ -20,10 +20,10 @@ namespace be.ehealth.businessconnector.wsconsent.service {
             Assert.IsNotNull(putConsentResponse);
             Assert.IsNotNull(putConsentResponse.getAcknowledge());
             Assert.IsNotNull(putConsentResponse.getResponse());
-            List errr = putConsentResponse.getAcknowledge().getErrors();
+            List errors = putConsentResponse.getAcknowledge().getErrors();
             // The response is checked only for null and for errors. Unlike the session variant,
             // isIscomplete is not asserted here.
-            Assert.IsTrue(errr.isEmpty(), "Errors returned in the acknowledge");
+            Assert.IsTrue(errors.isEmpty(), "Errors returned in the acknowledge");
             // consentType gains a revoke date through this call.
             revokePatientconsent(consentType);
         }
@@ -38,8 +38,8 @@ namespace be.ehealth.businessconnector.wsconsent.service {
 
             Assert.IsNotNull(response);
             Assert.IsTrue(response.getAcknowledge().isIscomplete());
-            List errrr = response.getAcknowledge().getErrors();
-            Assert.IsTrue(errrr.isEmpty(), "Errors returned in the acknowledge");
+            List errors = response.getAcknowledge().getErrors();
+            Assert.IsTrue(errors.isEmpty(), "Errors returned in the acknowledge");
 
             revokePatientconsent(consentType);
         }
@@ -53,8 +53,8 @@ namespace be.ehealth.businessconnector.wsconsent.service {
 
             Assert.IsNotNull(response);
             Assert.IsTrue(response.getAcknowledge().isIscomplete());
-            List errrr = response.getAcknowledge().getErrors();
-            Assert.IsTrue(errrr.isEmpty(), "Errors returned in the acknowledge");
+            List errors = response.getAcknowledge().getErrors();
+            Assert.IsTrue(errors.isEmpty(), "Errors returned in the acknowledge");
             // Status is queried right after the put, so GIVEN is expected. The revoke below must
             // then turn it into REVOKED.
             Assert.IsTrue(response.getConsent().getStatus() == StatusType.GIVEN);
@@ -67,8 +67,8 @@ namespace be.ehealth.businessconnector.wsconsent.service {
 
             Assert.IsNotNull(response);
             Assert.IsTrue(response.getAcknowledge().isIscomplete());
-            errrr = response.getAcknowledge().getErrors();
-            Assert.IsTrue(errrr.isEmpty(), "Errors returned in the acknowledge");
+            errors = response.getAcknowledge().getErrors();
+            Assert.IsTrue(errors.isEmpty(), "Errors returned in the acknowledge");
             Assert.IsTrue(response.getConsent().getStatus() == StatusType.REVOKED);
 
         }
@@ -85,8 +85,8 @@ namespace be.ehealth.businessconnector.wsconsent.service {
             Assert.IsNotNull(revokePatientconsentResponse.getAcknowledge());
             Assert.IsNotNull(revokePatientconsentResponse.getResponse());
             Assert.IsTrue(revokePatientconsentResponse.getAcknowledge().isIscomplete());
-            List errrr = revokePatientconsentResponse.getAcknowledge().getErrors();
-            Assert.IsTrue(errrr.isEmpty(), "Errors returned in the acknowledge");
+            List errors = revokePatientconsentResponse.getAcknowledge().getErrors();
+            Assert.IsTrue(errors.isEmpty(), "Errors returned in the acknowledge");
         }
 
         //session service:
@@ -99,8 +99,8 @@ namespace be.ehealth.businessconnector.wsconsent.service {
             Assert.IsNotNull(putConsentResponse.getAcknowledge());
             Assert.IsNotNull(putConsentResponse.getResponse());
             Assert.IsTrue(putConsentResponse.getAcknowledge().isIscomplete());
-            List errr = putConsentResponse.getAcknowledge().getErrors();
-            Assert.IsTrue(errr.isEmpty(), "Errors returned in the acknowledge");
+            List errors = putConsentResponse.getAcknowledge().getErrors();
+            Assert.IsTrue(errors.isEmpty(), "Errors returned in the acknowledge");
 
             revokePatientconsentWithSessionService(consentType);
         }
@@ -114,8 +114,8 @@ namespace be.ehealth.businessconnector.wsconsent.service {
 
             Assert.IsNotNull(response);
             Assert.IsTrue(response.getAcknowledge().isIscomplete());
-            List errrr = response.getAcknowledge().getErrors();
-            Assert.IsTrue(errrr.isEmpty(), "Errors returned in the acknowledge");
+            List errors = response.getAcknowledge().getErrors();
+            Assert.IsTrue(errors.isEmpty(), "Errors returned in the acknowledge");
 
             revokePatientconsentWithSessionService(consentType);
 
@@ -129,8 +129,8 @@ namespace be.ehealth.businessconnector.wsconsent.service {
 
             Assert.IsNotNull(response);
             Assert.IsTrue(response.getAcknowledge().isIscomplete());
-            List errrr = response.getAcknowledge().getErrors();
-            Assert.IsTrue(errrr.isEmpty(), "Errors returned in the acknowledge");
+            List errors = response.getAcknowledge().getErrors();
+            Assert.IsTrue(errors.isEmpty(), "Errors returned in the acknowledge");
             Assert.IsTrue(response.getConsent().getStatus() == StatusType.GIVEN);
 
             revokePatientconsentWithSessionService(consentType);
@@ -139,8 +139,8 @@ namespace be.ehealth.businessconnector.wsconsent.service {
 
             Assert.IsNotNull(response);
             Assert.IsTrue(response.getAcknowledge().isIscomplete());
-            errrr = response.getAcknowledge().getErrors();
-            Assert.IsTrue(errrr.isEmpty(), "Errors returned in the acknowledge");
+            errors = response.getAcknowledge().getErrors();
+            Assert.IsTrue(errors.isEmpty(), "Errors returned in the acknowledge");
             Assert.IsTrue(response.getConsent().getStatus() == StatusType.REVOKED);
         }
 
@@ -155,8 +155,8 @@ namespace be.ehealth.businessconnector.wsconsent.service {
             Assert.IsNotNull(revokePatientconsentResponse.getAcknowledge());
             Assert.IsNotNull(revokePatientconsentResponse.getResponse());
             Assert.IsTrue(revokePatientconsentResponse.getAcknowledge().isIscomplete());
-            List errrr = revokePatientconsentResponse.getAcknowledge().getErrors();
-            Assert.IsTrue(errrr.isEmpty(), "Errors returned in the acknowledge");
+            List errors = revokePatientconsentResponse.getAcknowledge().getErrors();
+            Assert.IsTrue(errors.isEmpty(), "Errors returned in the acknowledge");
         }
 
         [Test]
