@@ -25,12 +25,12 @@ namespace be.ehealth.businessconnector.wsconsent.service {
             niss.setSV("1.0");
             niss.setS(be.fgov.ehealth.standards.kmehr.id.v1.IDPATIENTschemes.INSS);
             niss.setValue("123456789");
-            IDPATIENT sis = factory.createIDPATIENT();
-            sis.setSV("1.0");
-            sis.setS(be.fgov.ehealth.standards.kmehr.id.v1.IDPATIENTschemes.EID_CARDNO);
-            sis.setValue("123456789");
+            IDPATIENT eidCardNo = factory.createIDPATIENT();
+            eidCardNo.setSV("1.0");
+            eidCardNo.setS(be.fgov.ehealth.standards.kmehr.id.v1.IDPATIENTschemes.EID_CARDNO);
+            eidCardNo.setValue("123456789");
             patient.getIds().add(niss);
-            patient.getIds().add(sis);
+            patient.getIds().add(eidCardNo);
             return patient;
         }
         
