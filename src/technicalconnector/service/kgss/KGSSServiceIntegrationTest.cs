@@ -16,7 +16,7 @@ namespace be.ehealth.technicalconnector.service.kgss
     {
         #region TESTS
         [Test]
-		public void T001_testGetNewKey()
+		public void testGetNewKey()
         {
             // run it 
             GetNewKeyResponseContent getNewKeyResponseContent = retrieveResponseForTest();
