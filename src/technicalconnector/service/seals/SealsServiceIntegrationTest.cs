@@ -41,7 +41,6 @@ namespace be.ehealth.technicalconnector.service.seals
         {
             String application = TestPropertiesNetLoader.getProperties("be.ehealth.technicalconnector.test.properties", ".net").getProperty("test.applicationname");
             String id = "_1";
-            String value = plainText;
             // The algorithm code "F" is sent unchanged to the service, which chooses the sealing
             // algorithm from it.
             String algorithmCode = "F";
@@ -51,7 +50,7 @@ namespace be.ehealth.technicalconnector.service.seals
             java.util.List lst = new java.util.ArrayList();
             OriginalDataType data = new be.fgov.ehealth.seals.core.v1.OriginalDataType();
             data.setId(id);
-            data.setInputData(value);
+            data.setInputData(plainText);
             data.setAlgorithmCode(algorithmCode);
             lst.add(data);
 
