@@ -93,7 +93,7 @@ namespace be.ehealth.technicalconnector.service.timestamp
             // below.
             long time = rtoken.getTimeStampInfo().getGenTime().getTime();
 
-            String serial = (rtoken.getTimeStampInfo().getSerialNumber()).toString();
+            String serial = rtoken.getTimeStampInfo().getSerialNumber().toString();
 
             // construct the TS request
             be.fgov.ehealth.timestamping.protocol.v2.TSConsultTSBagRequest tsConsultReq = new be.fgov.ehealth.timestamping.protocol.v2.TSConsultTSBagRequest();
